@@ -196,4 +196,16 @@ namespace ZALDAVEL
             }
         }
     }
+
+    // =========================================================================
+    //  BROWSER FORM - Main window hosting the tab strip
+    // =========================================================================
+    public class BrowserForm : TitleBarTabs
+    {
+        public BrowserForm()
+        {
+            this.Size = new Size(1024, 768);
+            this.TabRenderer = new CleanChromeTabRenderer(this);
+        }
+    }
 }

@@ -1,0 +1,71 @@
+using System;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using EasyTabs;
+using Xunit;
+using ZALDAVEL;
+
+public class BrowserTests
+{
+    [Fact]
+    public void MainOpensATabPerUrlAndShowsTheSelectedOne()
+    {
+        string seen = "";
+        EventHandler idle = null;
+        idle = (s, e) =>
+        {
+            Application.Idle -= idle;
+            BrowserForm form = Application.OpenForms.OfType<BrowserForm>().Single();
+            seen = string.Join(",", form.Tabs.Select(t => t.Content.Visible));
+            form.SelectedTabIndex = 1;
+            seen += " " + string.Join(",", form.Tabs.Select(t => t.Content.Visible));
+            form.Close();
+        };
+        Application.Idle += idle;
+        Program.Main(new[] { "http://127.0.0.1:1/a", "http://127.0.0.1:1/b" });
+        Assert.Equal("True,False False,True", seen);
+    }
+
+    [Fact]
+    public void CleanRendererHidesTheAddButtonAndTheHover()
+    {
+        using (BrowserForm form = new BrowserForm())
+        {
+            form.Tabs.Add(new BrowserTab(form));
+            Func<ChromeTabRenderer, int, byte[]> draw = (renderer, x) =>
+            {
+                using (Bitmap bitmap = new Bitmap(300, 30))
+                using (MemoryStream png = new MemoryStream())
+                {
+                    renderer.Render(form.Tabs, Graphics.FromImage(bitmap), Point.Empty, new Point(x, 10));
+                    bitmap.Save(png, ImageFormat.Png);
+                    return png.ToArray();
+                }
+            };
+            ChromeTabRenderer clean = new CleanChromeTabRenderer(form), plain = new ChromeTabRenderer(form);
+            Assert.Equal(draw(clean, -500), draw(clean, 50));
+            Assert.Equal(draw(clean, -500), draw(clean, 210));
+            Assert.NotEqual(draw(plain, -500), draw(plain, 50));
+            Assert.NotEqual(draw(plain, -500), draw(plain, 210));
+            Assert.NotEqual(draw(plain, -500), draw(clean, -500));
+        }
+    }
+
+    [Fact]
+    public void WebViewFillsTheTabUnderItsBars()
+    {
+        using (BrowserForm form = new BrowserForm())
+        {
+            BrowserTab tab = new BrowserTab(form);
+            form.Tabs.Add(tab);
+            form.SelectedTabIndex = 0;
+            int barsHeight = tab.BrowserMenu.Height + tab.NavigationBar.Height;
+            Size size = tab.Content.ClientSize;
+            Assert.Equal(new Rectangle(0, barsHeight, size.Width, size.Height - barsHeight), tab.WebView.Bounds);
+            Assert.Equal("New Tab", tab.Caption);
+        }
+    }
+}

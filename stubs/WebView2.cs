@@ -23,11 +23,12 @@ namespace Microsoft.Web.WebView2.WinForms
                 source = value;
                 NavigationStarting?.Invoke(this, EventArgs.Empty);
                 client = new WebClient();
+                // WebClient raises this on the thread that started the load, the UI thread.
                 client.DownloadStringCompleted += (s, e) =>
                 {
-                    if (IsHandleCreated)
+                    if (!IsDisposed)
                     {
-                        BeginInvoke((Action)(() => NavigationCompleted?.Invoke(this, EventArgs.Empty)));
+                        NavigationCompleted?.Invoke(this, EventArgs.Empty);
                     }
                 };
                 client.DownloadStringAsync(value);

@@ -102,12 +102,29 @@ namespace ZALDAVEL
                 {
                     // Increment rotation angle by 30 degrees per frame (12 frames per full circle revolution)
                     this.SpinnerAngle = (this.SpinnerAngle + 30) % 360;
-                    // Each tick creates a new Icon and replaces the previous one without disposing
-                    // it.
-                    this.Icon = GenerateSpinnerIcon(this.SpinnerAngle);
+                    ReplaceIcon(GenerateSpinnerIcon(this.SpinnerAngle));
                     this.Parent.RedrawTabs();
                 }
             };
+            this.WebView.NavigationStarting += (s, e) => this.LoadingTimer.Start();
+            this.WebView.NavigationCompleted += (s, e) =>
+            {
+                this.LoadingTimer.Stop();
+                ReplaceIcon(this.DefaultSiteIcon);
+                this.Parent.RedrawTabs();
+            };
+        }
+
+        /// <summary>
+        /// Each spinner frame is disposed once replaced; DefaultSiteIcon is kept.
+        /// </summary>
+        private void ReplaceIcon(Icon icon)
+        {
+            if (this.Icon != this.DefaultSiteIcon)
+            {
+                this.Icon.Dispose();
+            }
+            this.Icon = icon;
         }
 
         /// <summary>

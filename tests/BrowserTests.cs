@@ -1,8 +1,13 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
 using System.Windows.Forms;
 using EasyTabs;
 using Xunit;
@@ -66,6 +71,47 @@ public class BrowserTests
             Size size = tab.Content.ClientSize;
             Assert.Equal(new Rectangle(0, barsHeight, size.Width, size.Height - barsHeight), tab.WebView.Bounds);
             Assert.Equal("New Tab", tab.Caption);
+        }
+    }
+
+    [Fact]
+    public void SpinnerTurnsWhileAPageLoads()
+    {
+        TcpListener server = new TcpListener(IPAddress.Loopback, 0);
+        server.Start();
+        server.AcceptSocketAsync().ContinueWith(accepted =>
+        {
+            accepted.Result.Receive(new byte[4096]);
+            Thread.Sleep(1000);
+            accepted.Result.Send(Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\n\r\nok"));
+            accepted.Result.Close();
+        });
+        using (BrowserForm form = new BrowserForm())
+        {
+            BrowserTab tab = new BrowserTab(form);
+            tab.WebView.Source = new Uri("http://127.0.0.1:" + ((IPEndPoint)server.LocalEndpoint).Port + "/");
+            List<Icon> icons = new List<Icon>();
+            DateTime end = DateTime.Now.AddSeconds(10);
+            while (tab.LoadingTimer.Enabled && DateTime.Now < end)
+            {
+                if (!icons.Contains(tab.Icon))
+                {
+                    icons.Add(tab.Icon);
+                }
+                Application.DoEvents();
+            }
+            Assert.Same(tab.DefaultSiteIcon, tab.Icon);
+            Assert.True(icons.Count > 5);
+            foreach (Icon frame in icons.Skip(1))
+            {
+                Assert.Throws<ObjectDisposedException>(() => frame.ToBitmap());
+            }
+            // The tick's guard: once the window is gone a tick draws nothing.
+            form.Dispose();
+            tab.LoadingTimer.Start();
+            Thread.Sleep(200);
+            Application.DoEvents();
+            Assert.Same(tab.DefaultSiteIcon, tab.Icon);
         }
     }
 }

@@ -113,6 +113,7 @@ namespace ZALDAVEL
                 ReplaceIcon(this.DefaultSiteIcon);
                 this.Parent.RedrawTabs();
             };
+            this.Closing += (s, e) => CleanUpAndDispose();
         }
 
         /// <summary>

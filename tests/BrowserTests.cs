@@ -114,4 +114,35 @@ public class BrowserTests
             Assert.Same(tab.DefaultSiteIcon, tab.Icon);
         }
     }
+
+    private class ClickableForm : BrowserForm
+    {
+        public void ClickAt(int x) { OnMouseClick(new MouseEventArgs(MouseButtons.Left, 1, x, 10, 0)); }
+    }
+
+    [Fact]
+    public void ClosingTabsCleansThemUpAndTheLastClosesTheWindow()
+    {
+        string log = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Browser.log");
+        File.Delete(log);
+        using (ClickableForm form = new ClickableForm())
+        {
+            BrowserTab first = new BrowserTab(form), second = new BrowserTab(form);
+            form.Tabs.AddRange(new[] { first, second });
+            form.Show();
+            form.SelectedTabIndex = 0;
+            first.LoadingTimer.Start();
+            form.ClickAt(190);
+            Assert.Equal(new[] { second }, form.Tabs);
+            Assert.True(second.Content.Visible);
+            Assert.True(first.WebView.IsDisposed && first.Content.IsDisposed && !first.LoadingTimer.Enabled);
+            first.CleanUpAndDispose();
+            Assert.False(File.Exists(log));
+            form.ClickAt(190);
+            Assert.True(form.IsDisposed);
+        }
+        Program.LogError("first", new Exception("one"));
+        Program.LogError("second", new Exception("two"));
+        Assert.Matches("first.*Exception: one(.|\\n)*second.*Exception: two", File.ReadAllText(log));
+    }
 }

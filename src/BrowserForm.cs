@@ -197,9 +197,13 @@ namespace ZALDAVEL
                     {
                         frm.ShowInTaskbar = false;
                     }
-                    // Controls are cleared and the form detached before Close and Dispose so the
-                    // hosting window no longer holds references to them.
-                    contentControl.Controls.Clear();
+                    // Each child is disposed, which also takes it out of the form, and the form is
+                    // detached before Close and Dispose so the hosting window no longer holds
+                    // references to them.
+                    while (contentControl.Controls.Count > 0)
+                    {
+                        contentControl.Controls[0].Dispose();
+                    }
                     contentControl.Parent = null;
                     if (contentControl is Form formObj)
                     {

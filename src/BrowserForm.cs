@@ -197,13 +197,8 @@ namespace ZALDAVEL
                     {
                         frm.ShowInTaskbar = false;
                     }
-                    // Each child is disposed, which also takes it out of the form, and the form is
-                    // detached before Close and Dispose so the hosting window no longer holds
-                    // references to them.
-                    while (contentControl.Controls.Count > 0)
-                    {
-                        contentControl.Controls[0].Dispose();
-                    }
+                    // The form is detached before Close and Dispose so the hosting window no longer
+                    // holds references to it; Dispose also disposes the controls it holds.
                     contentControl.Parent = null;
                     if (contentControl is Form formObj)
                     {
